@@ -192,8 +192,6 @@ public class Plugin : BaseUnityPlugin
 
 // ---------------------------------------------------------------- what gets kept
 
-internal enum Kind { Boss, MultiKill, Melee, CloseCall, Revive }
-
 internal sealed class Highlight
 {
     /// <summary>The picture: a render texture we own; release it with Free.</summary>
