@@ -50,7 +50,8 @@ public sealed class World : IDisposable
         Rewards.missionText = Label(Rewards.transform, "MISSION", 48, -400, 400, 400, 470);
 
         Stats = Window<MissionStatsWindow>("MissionStatsWindow");
-        Stats.statDisplays = [Card(-700, "DEADLIEST"), Card(-200, "ACCURACY"), Card(300, "REVIVES")];
+        Stats.statDisplays = [Card(-700, "KILLS"), Card(-200, "ACCURACY"), Card(300, "REVIVES")];
+        Label(Stats.statDisplays[0].transform, "DEADLIEST", 40, -200, 60, 200, 120);
         Stats.eventText1 = Label(Stats.transform, "FIRST BLOOD", 28, -600, 60, -100, 110);
         Stats.eventText2 = Label(Stats.transform, "NO DEATHS", 28, 100, 60, 600, 110);
         Stats.eventPointsText = Label(Stats.transform, "+250 POINTS", 28, -150, 120, 150, 170);

@@ -32,7 +32,8 @@ namespace HighlightReel
             yield return new WaitForSecondsRealtime(1.2f);
             // Real-time wait so it still runs while the game is paused or time-scaled to zero.
             if (window == null || !window.isActiveAndEnabled || Reel.Shots.Count == 0) yield break;
-            try { build(); }
+            // A strip that an earlier opening's wait put in comes off first, so two quick openings leave one.
+            try { Remove(window.transform); build(); }
             catch (Exception e) { Plugin.Log.LogWarning("Highlight Reel: the reel didn't build: " + e); }
         }
 
