@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using StbImageWriteSharp;
 using Example;
 using HighlightReel;
 using UnityEngine;
@@ -19,10 +21,11 @@ public sealed class Play : IDisposable
     private readonly StringWriter log = new();
     private readonly TextWriter console = Console.Out;
 
+    /// <param name="settings">The .cfg file's text; {folder} stands for <see cref="Folder"/>.</param>
     public Play(string settings = "")
     {
         Directory.CreateDirectory(Path.Combine(Folder, "BepInEx", "config"));
-        File.WriteAllText(Path.Combine(Folder, "BepInEx", "config", Plugin.Guid + ".cfg"), settings);
+        File.WriteAllText(Path.Combine(Folder, "BepInEx", "config", Plugin.Guid + ".cfg"), settings.Replace("{folder}", Folder));
         Console.SetOut(TextWriter.Synchronized(log));
         World = new World(Folder);
     }
@@ -40,6 +43,32 @@ public sealed class Play : IDisposable
         World.Health(1);
         World.Wait(1);
         World.Hub();
+    }
+
+    /// <summary>A 192×108 PNG file, red along the top tenth and blue below.</summary>
+    public string Picture(string name = "screen.png")
+    {
+        var pixels = new byte[192 * 108 * 4];
+        for (var i = 0; i < pixels.Length; i += 4) pixels[i + (i < pixels.Length / 10 ? 0 : 2)] = pixels[i + 3] = 255;
+        var path = Path.Combine(Folder, name);
+        using var file = File.Create(path);
+        new ImageWriter().WritePng(pixels, 192, 108, ColorComponents.RedGreenBlueAlpha, file);
+        return path;
+    }
+
+    /// <summary>The PNG files in a folder once <paramref name="expected"/> are there, or after a second (saves are written off-thread).</summary>
+    public static string[] Pngs(string folder, int expected)
+    {
+        string[] Files() => Directory.Exists(folder) ? Directory.GetFiles(folder, "*.png") : [];
+        for (var n = 0; n < 20 && Files().Length < expected; n++) Thread.Sleep(50);
+        return Files();
+    }
+
+    /// <summary>Points at the nth picture of the reward screen's strip (during the next wait).</summary>
+    public void PointAt(int n)
+    {
+        var shot = Edges(Named(World.Rewards, "Shot")[n]);
+        World.Mouse((shot.Left + shot.Right) / 2, (shot.Bottom + shot.Top) / 2);
     }
 
     public static RectTransform[] Named(Component window, string name) =>

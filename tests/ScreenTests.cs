@@ -54,8 +54,7 @@ public class ScreenTests
         play.Moments();
         play.World.OpenRewards();
         play.World.Wait(2);
-        var melee = Edges(Named(play.World.Rewards, "Shot")[1]);
-        play.World.Mouse((melee.Left + melee.Right) / 2, (melee.Bottom + melee.Top) / 2);
+        play.PointAt(1);
         play.World.Wait(0.1f);
 
         var zoom = Assert.Single(Named(play.World.Rewards, "HighlightReelZoom"));
