@@ -179,8 +179,9 @@ public class Plugin : BaseUnityPlugin
             rows.Sort();
             var window = (MissionRewardsWindow)GameManager.Instance.OpenPopupWindowFromPrefab(Global.Instance.MissionRewardsWindow, example: false, bypassRemovePopups: true);
             // With InProgress, the OnRewards postfix saves nothing for the test and puts no strip
-            // in the gap.
+            // in the gap, so the test puts the strip there itself, the same way.
             window.SetRewards(Global.Instance.Missions[0], Global.Instance.DefaultMissionContainer, rows, MissionManager.MissionState.InProgress, 0);
+            window.StartCoroutine(Strip.Later(window, () => Strip.InTheGap(window)));
             Log.LogInfo($"Highlight Reel: test reward screen open ({Reel.Shots.Count} pictures)");
         }
         catch (Exception e)
