@@ -90,10 +90,7 @@ public class MomentTests
     {
         using var play = new Play();
         play.World.Mission();
-        play.World.Health(0);
-        play.World.Wait(1);
-        play.World.Health(1);
-        play.World.Wait(1);
+        play.DownAndUp();
         Assert.Equal(["BACK IN THE FIGHT"], Captions());
     }
 
@@ -151,10 +148,7 @@ public class MomentTests
             play.World.Wait(16);
         }
         Assert.Equal([1, 2], Reel.Shots.Select(s => s.Order));
-        play.World.Health(0);
-        play.World.Wait(1);
-        play.World.Health(1);
-        play.World.Wait(1);
+        play.DownAndUp();
         play.World.Kill("boss", "A");
         play.World.Kill("boss", "B");
         play.World.Wait(1);

@@ -38,11 +38,17 @@ public sealed class Play : IDisposable
         World.Mission();
         World.Kill("boss", "Grub");
         World.Kill("melee");
+        DownAndUp();
+        World.Hub();
+    }
+
+    /// <summary>Down for a second, then up again for a second.</summary>
+    public void DownAndUp()
+    {
         World.Health(0);
         World.Wait(1);
         World.Health(1);
         World.Wait(1);
-        World.Hub();
     }
 
     /// <summary>A 192×108 PNG file, red along the top tenth and blue below.</summary>
@@ -70,6 +76,10 @@ public sealed class Play : IDisposable
         var shot = Edges(Named(World.Rewards, "Shot")[n]);
         World.Mouse((shot.Left + shot.Right) / 2, (shot.Bottom + shot.Top) / 2);
     }
+
+    /// <summary>The strip's own lines: its header and its captions.</summary>
+    public static string[] Texts(RectTransform strip) =>
+        strip.GetComponentsInChildren<TMPro.TMP_Text>(true).Where(t => t.transform.parent == strip).Select(t => t.text).ToArray();
 
     public static RectTransform[] Named(Component window, string name) =>
         window.GetComponentsInChildren<RectTransform>(true).Where(t => t.name == name).ToArray();

@@ -9,8 +9,6 @@ namespace HighlightReel.Tests;
 
 public class ScreenTests
 {
-    private static string[] Texts(RectTransform strip) => strip.GetComponentsInChildren<TMP_Text>(true).Where(t => t.transform.parent == strip).Select(t => t.text).ToArray();
-
     [Fact]
     public void The_reward_screen_puts_the_strip_in_the_gap_a_moment_after_it_opens()
     {

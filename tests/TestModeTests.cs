@@ -8,8 +8,7 @@ namespace HighlightReel.Tests;
 
 public class TestModeTests
 {
-    private static string[] StripTexts(Play play) =>
-        Named(play.World.Rewards, "HighlightReelStrip").SelectMany(s => s.GetComponentsInChildren<TMP_Text>(true)).Where(t => t.name == "Line" && t.transform.parent.name == "HighlightReelStrip").Select(t => t.text).ToArray();
+    private static string[] StripTexts(Play play) => Texts(Assert.Single(Named(play.World.Rewards, "HighlightReelStrip")));
 
     private static string TestFile(Play play, string name) => Path.Combine(play.Folder, "BepInEx", name);
 

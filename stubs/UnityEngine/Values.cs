@@ -8,7 +8,6 @@ public struct Vector2(float x, float y)
 {
     public float x = x, y = y;
     public static Vector2 zero => default;
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
     public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
 }
