@@ -83,6 +83,11 @@ public class MomentTests
         for (var n = 0; n < 4; n++) play.World.Kill("enemy");
         play.World.Wait(1);
         Assert.Equal(["RAMPAGE ×8", "QUAD KILL"], Captions());
+        // Long after a burst, the first kill of a new run ends it, and the rest still counts from the burst's end.
+        play.World.Wait(40);
+        for (var n = 0; n < 4; n++) play.World.Kill("enemy");
+        play.World.Wait(1);
+        Assert.Equal(["QUAD KILL", "QUAD KILL"], Captions());
     }
 
     [Fact]

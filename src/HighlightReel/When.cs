@@ -58,7 +58,8 @@ internal static class Kills
             burstKills++;
             burstShot.Caption = Caption(burstKills); // the count it had grown to by the end
         }
-        else if (burstShot != null) { burstShot = null; nextBurst = now + BurstRest; }
+        // The rest runs from the burst's last kill, not from the kill that comes after it.
+        else if (burstShot != null) { burstShot = null; nextBurst = lastKill + BurstRest; }
         lastKill = now;
         recent.Enqueue(now);
         while (recent.Count > 0 && now - recent.Peek() > window) recent.Dequeue();
