@@ -187,7 +187,6 @@ namespace HighlightReel
                 tag.rectTransform.anchoredPosition = Vector2.zero;
                 tag.alignment = TextAlignmentOptions.Center;
                 tag.fontStyle = FontStyles.Bold;
-                zoom.Add(frame, shots[n], tag);
 
                 RectTransform guide = new GameObject("Picture", typeof(RectTransform)).GetComponent<RectTransform>();
                 guide.SetParent(frame, false);
@@ -195,6 +194,7 @@ namespace HighlightReel
                 RawImage image = guide.gameObject.AddComponent<RawImage>();
                 image.texture = shots[n].Picture;
                 image.raycastTarget = false;
+                zoom.Add(frame, shots[n], tag);
 
                 float lineOffset = top2 - pictureHeight - 10f;
                 TMP_Text line = Text(go, style, shots[n].Caption, caption, CaptionColor(shots[n]), cx, ref lineOffset);
@@ -322,7 +322,7 @@ namespace HighlightReel
             TMP_Text tag = frames[i].tag;
             if (tag == null) return;
             Transform corner = tag.transform.parent;
-            // Moved last so it is drawn after the picture added to the same frame later.
+            // Moved last so it is drawn after the frame's picture.
             corner.SetAsLastSibling(); //on top of the picture
             corner.gameObject.SetActive(frames[i].shot.Saved);
         }
