@@ -50,6 +50,16 @@ public class SaveTests
         Assert.Equal(3, Pngs(saves, 3).Length);
         play.World.OpenRewards();
         Assert.Equal(3, Pngs(saves, 4).Length);
+
+        // Two pictures with one caption, saved in the same second, make two files.
+        play.World.Mission();
+        play.World.Kill("melee");
+        play.World.Wait(16);
+        play.World.Kill("melee");
+        play.World.Wait(1);
+        play.World.Hub();
+        play.World.OpenRewards();
+        Assert.Equal(5, Pngs(saves, 5).Length);
     }
 
     [Fact]

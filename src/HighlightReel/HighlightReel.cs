@@ -221,6 +221,7 @@ internal sealed class Reel : MonoBehaviour
     /// <summary>What's kept this mission, in the order taken.</summary>
     public static readonly List<Highlight> Shots = [];
     private static int order;
+    private static readonly object Writing = new();
 
     /// <summary>How many of one sort the reel keeps.</summary>
     private static int Cap(Kind kind) => kind switch { Kind.Boss => 99, Kind.MultiKill or Kind.Melee => 2, _ => 1 };
@@ -380,7 +381,18 @@ internal sealed class Reel : MonoBehaviour
                 {
                     // Disk errors are caught on the worker thread because nothing waits for that
                     // task.
-                    try { Directory.CreateDirectory(folder); File.WriteAllBytes(Path.Combine(folder, name), png); }
+                    try
+                    {
+                        Directory.CreateDirectory(folder);
+                        // One write at a time, and a name already taken (two pictures of one caption
+                        // saved within a second) gets a number, so no picture overwrites another.
+                        lock (Writing)
+                        {
+                            var path = Path.Combine(folder, name);
+                            for (var n = 2; File.Exists(path); n++) path = Path.Combine(folder, $"{Path.GetFileNameWithoutExtension(name)} ({n}).png");
+                            File.WriteAllBytes(path, png);
+                        }
+                    }
                     catch (Exception e) { Plugin.Log.LogWarning($"Highlight Reel: couldn't save {name}: {e.Message}"); }
                 });
             }
