@@ -375,7 +375,9 @@ internal sealed class Reel : MonoBehaviour
                 // Width and Height must match the picture's size, or the bytes won't line up with
                 // the image. Encoding happens in the readback callback, and only the disk write
                 // runs on a worker thread.
-                var png = ImageConversion.EncodeNativeArrayToPNG(request.GetData<byte>(), UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SRGB, (uint)Width, (uint)Height).ToArray();
+                // The encoder's array is native memory, so it is disposed once copied out.
+                using var encoded = ImageConversion.EncodeNativeArrayToPNG(request.GetData<byte>(), UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_SRGB, (uint)Width, (uint)Height);
+                var png = encoded.ToArray();
                 var name = $"{DateTime.Now:yyyy-MM-dd HH.mm.ss} {Safe(caption)}.png";
                 Task.Run(() =>
                 {

@@ -151,8 +151,10 @@ namespace UnityEngine.Rendering
 
 namespace Unity.Collections
 {
-    public readonly struct NativeArray<T>(T[] items) where T : struct
+    public readonly struct NativeArray<T>(T[] items) : IDisposable where T : struct
     {
         public T[] ToArray() => (T[])items.Clone();
+        // The stand-in's array is managed memory, so there is nothing to free.
+        public void Dispose() { }
     }
 }
