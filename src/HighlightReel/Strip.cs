@@ -64,10 +64,10 @@ namespace HighlightReel
             // The header takes its font size from the "DEADLIEST" label if found, else from the
             // first text on the window; a window with no text at all throws here, which Later
             // catches and logs.
-            TMP_Text text2 = window.GetComponentsInChildren<TMP_Text>(true)
+            TMP_Text style = window.GetComponentsInChildren<TMP_Text>(true)
                 .FirstOrDefault(t => t.text.Trim().ToUpperInvariant() == "DEADLIEST")
                 ?? window.GetComponentsInChildren<TMP_Text>(true).First();
-            Grid(panel, text2, text2.fontSize * 1.6f,
+            Grid(panel, style, style.fontSize * 1.6f,
                 x: panel.rect.center.x, top: panel.rect.yMax - panel.rect.height * 0.05f,
                 width: panel.rect.width * 0.9f, perRow: 6, maxPicture: 360f,
                 bottomLimit: floor + 40f);
@@ -81,18 +81,18 @@ namespace HighlightReel
             Vector3[] corners = new Vector3[4];
 
             window.xpParent.GetWorldCorners(corners);
-            float rightOfCaretaker = panel.InverseTransformPoint(corners[3]).x; //3 is bottom right
-            float bottomOfEarnings = panel.InverseTransformPoint(corners[1]).y; //1 is top left
+            float rightOfXp = panel.InverseTransformPoint(corners[3]).x; //3 is bottom right
+            float topOfXp = panel.InverseTransformPoint(corners[1]).y; //1 is top left
             window.upgradeParent.GetWorldCorners(corners);
-            float leftOfBuilder = panel.InverseTransformPoint(corners[0]).x;
+            float leftOfUpgrades = panel.InverseTransformPoint(corners[0]).x;
             window.resourceParent.GetWorldCorners(corners);
             // Takes the nearer of the upgrade and resource panels, so the strip clears both.
-            leftOfBuilder = Mathf.Min(leftOfBuilder, panel.InverseTransformPoint(corners[0]).x);
+            leftOfUpgrades = Mathf.Min(leftOfUpgrades, panel.InverseTransformPoint(corners[0]).x);
             //Too narrow a gap: fall back to the middle.
-            if (leftOfBuilder - rightOfCaretaker < 200f)
+            if (leftOfUpgrades - rightOfXp < 200f)
             {
-                rightOfCaretaker = -150f;
-                leftOfBuilder = 150f;
+                rightOfXp = -150f;
+                leftOfUpgrades = 150f;
             }
 
             TMP_Text style = window.GetComponentsInChildren<TMP_Text>(true)
@@ -100,8 +100,8 @@ namespace HighlightReel
                 ?? window.missionText;
 
             Grid(panel, style, style.fontSize,
-                x: (rightOfCaretaker + leftOfBuilder) * 0.5f, top: bottomOfEarnings,
-                width: leftOfBuilder - rightOfCaretaker - 20f, perRow: 2, maxPicture: 240f,
+                x: (rightOfXp + leftOfUpgrades) * 0.5f, top: topOfXp,
+                width: leftOfUpgrades - rightOfXp - 20f, perRow: 2, maxPicture: 240f,
                 bottomLimit: panel.rect.yMin + panel.rect.height * 0.17f);
         }
 
@@ -109,15 +109,15 @@ namespace HighlightReel
             float x, float top, float width, int perRow, float maxPicture, float bottomLimit)
         {
             // Named so Remove can find it again.
-            RectTransform go = new GameObject(Name, typeof(RectTransform)).GetComponent<RectTransform>();
-            go.SetParent(screen, false);
-            go.localRotation = Quaternion.identity;
-            go.localScale = Vector3.one;
-            go.anchorMin = go.anchorMax = new Vector2(0.5f, 0.5f);
-            go.localPosition = new Vector3(x, top, 0f);
+            RectTransform strip = new GameObject(Name, typeof(RectTransform)).GetComponent<RectTransform>();
+            strip.SetParent(screen, false);
+            strip.localRotation = Quaternion.identity;
+            strip.localScale = Vector3.one;
+            strip.anchorMin = strip.anchorMax = new Vector2(0.5f, 0.5f);
+            strip.localPosition = new Vector3(x, top, 0f);
 
             float y = 0f;
-            Text(go, style, "HIGHLIGHTS", headerSize, Color.white, 0f, ref y);
+            Text(strip, style, "HIGHLIGHTS", headerSize, Color.white, 0f, ref y);
             y -= 8f;
 
             // Shots without a picture are dropped before layout, so the count used for columns and
@@ -143,7 +143,7 @@ namespace HighlightReel
 
             // Pointing at a shot shows it big in the middle of the panel. The
             // zoom is built on the panel itself so it draws over the strip.
-            Zoom zoom = go.gameObject.AddComponent<Zoom>();
+            Zoom zoom = strip.gameObject.AddComponent<Zoom>();
             zoom.Setup(screen, style);
 
             for (int n = 0; n < shots.Count; n++)
@@ -155,16 +155,16 @@ namespace HighlightReel
                 // Each row is centred on its own: a short last row uses its own column count, so
                 // two shots in a row of six sit in the middle rather than on the left.
                 float cx = (column - (rowColumns - 1) * 0.5f) * (picture + gap);
-                float top2 = y - row * (pictureHeight + cell);
+                float rowTop = y - row * (pictureHeight + cell);
 
                 // A border peeping out around the picture says which kind of
                 // moment it is: gold a boss, orange a melee kill, grey a revive,
                 // blue everything else. The caption under it says it as words.
                 RectTransform frame = new GameObject("Shot", typeof(RectTransform)).GetComponent<RectTransform>();
-                frame.SetParent(go, false);
+                frame.SetParent(strip, false);
                 frame.anchorMin = frame.anchorMax = new Vector2(0.5f, 1f);
                 frame.sizeDelta = new Vector2(picture + 6f, pictureHeight + 6f);
-                frame.localPosition = new Vector3(cx, top2 - pictureHeight * 0.5f - 3f, 0f);
+                frame.localPosition = new Vector3(cx, rowTop - pictureHeight * 0.5f - 3f, 0f);
                 Image border = frame.gameObject.AddComponent<Image>();
                 border.color = CaptionColor(shots[n]);
                 border.raycastTarget = false;
@@ -188,16 +188,16 @@ namespace HighlightReel
                 tag.alignment = TextAlignmentOptions.Center;
                 tag.fontStyle = FontStyles.Bold;
 
-                RectTransform guide = new GameObject("Picture", typeof(RectTransform)).GetComponent<RectTransform>();
-                guide.SetParent(frame, false);
-                guide.sizeDelta = new Vector2(picture, pictureHeight);
-                RawImage image = guide.gameObject.AddComponent<RawImage>();
+                RectTransform pictureRect = new GameObject("Picture", typeof(RectTransform)).GetComponent<RectTransform>();
+                pictureRect.SetParent(frame, false);
+                pictureRect.sizeDelta = new Vector2(picture, pictureHeight);
+                RawImage image = pictureRect.gameObject.AddComponent<RawImage>();
                 image.texture = shots[n].Picture;
                 image.raycastTarget = false;
                 zoom.Add(frame, shots[n], tag);
 
-                float lineOffset = top2 - pictureHeight - 10f;
-                TMP_Text line = Text(go, style, shots[n].Caption, caption, CaptionColor(shots[n]), cx, ref lineOffset);
+                float lineOffset = rowTop - pictureHeight - 10f;
+                TMP_Text line = Text(strip, style, shots[n].Caption, caption, CaptionColor(shots[n]), cx, ref lineOffset);
                 line.rectTransform.sizeDelta = new Vector2(picture + gap, line.rectTransform.sizeDelta.y);
             }
 
@@ -262,7 +262,7 @@ namespace HighlightReel
         private int showing = -1;
 
         public static bool ForceClick;
-        public static int ForceIndex = -1; //test hook: show that clip
+        public static int ForceIndex = -1; //test hook: show that picture
 
         public void Setup(RectTransform screen, TMP_Text style)
         {
