@@ -136,10 +136,10 @@ namespace HighlightReel
             // Pictures keep a 960:540 shape. If every row plus its caption cell would drop below
             // bottomLimit, shrink the picture to fit, but never under 80 wide, so a long run may
             // still overhang.
-            if (rows * (picture * 540f / 960f + cell) > available)
-                picture = Mathf.Max(80f, (available / rows - cell) * 960f / 540f); //a long run: don't run off the panel
+            if (rows * (picture * Reel.Height / Reel.Width + cell) > available)
+                picture = Mathf.Max(80f, (available / rows - cell) * Reel.Width / Reel.Height); //a long run: don't run off the panel
 
-            float pictureHeight = picture * 540f / 960f;
+            float pictureHeight = picture * Reel.Height / Reel.Width;
 
             // Pointing at a shot shows it big in the middle of the panel. The
             // zoom is built on the panel itself so it draws over the strip.
@@ -347,7 +347,7 @@ namespace HighlightReel
             // 62% of the panel wide, capped at 1400, in the same 960:540 shape as the strip
             // pictures.
             float width = Mathf.Min(panel.width * 0.62f, 1400f);
-            float height = width * 540f / 960f;
+            float height = width * Reel.Height / Reel.Width;
 
             big = new GameObject(Name, typeof(RectTransform)).GetComponent<RectTransform>();
             big.SetParent(screen, false);
